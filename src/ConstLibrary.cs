@@ -1,0 +1,70 @@
+using System.Collections.Generic;
+using System.Windows;
+using System.Reflection;
+using System;
+using System.Windows.Media;
+
+namespace RoomReservationSystem
+{
+    public static class ConstLibrary
+    {
+        public const Double BAR_WIDTH = 720;
+        public const Double BAR_HEIGHT = 50;
+        public const Double LEFT_RECTANGLE = 70;
+        public const Double TOP_RECTANGLE = 50;
+        public const Double HEIGHT_LINE = 80.0;
+        public const Double GAP_LINE = 30;
+        public const Double HOUR_LABEL_ADJUST = 10;
+        public const Double TOTAL_BAR_HEIGHT = 100;
+        public const Double LEFT_ROOM_NAME = -25;
+
+        private static Dictionary<string, Color> _dicBrushes = initColors();
+        public static Color GetColor(string c)
+        {
+            return _dicBrushes[c];
+        }
+        private static Dictionary<string, Color> initColors()
+        {
+            Dictionary<string, Color> dis = new Dictionary<string, Color>();
+
+            try
+            {
+                foreach (PropertyInfo p in typeof(Colors).GetProperties())
+                {
+                    dis[p.Name] = (Color)p.GetValue(null, null);
+                }
+            }
+            catch (Exception ex)
+            {
+                ShowErrorMessage(ex.Message, "");
+            }
+            return dis;
+        }
+
+        /// <summary>
+        /// エラーが発生した時の表示を表示する。
+        /// </summary>
+        /// <param name="msg"></param>
+        /// <param name="caption"></param>
+        public static void ShowErrorMessage(string msg, string caption)
+        {
+            if (caption.Length == 0)
+                caption = "エラー";
+            MessageBox.Show(msg, caption, MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
+
+        /// <summary>
+        /// 情報を表示する
+        /// </summary>
+        /// <param name="msg"></param>
+        /// <param name="caption"></param>
+        public static void ShowInfoMessage(string msg, string caption)
+        {
+            if (caption.Length == 0)
+                caption = "情報";
+            MessageBox.Show(msg, caption, MessageBoxButton.OK, MessageBoxImage.Information);
+            return;
+        }
+    }
+}
