@@ -285,7 +285,11 @@ namespace RoomReservationSystem
 
         private void cbColor_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            
+            if (cbColor.SelectedIndex != -1)
+            {
+                String[] Values = cbColor.SelectedValue.ToString().Split(' ');
+                lblSelectedColor.Background = new SolidColorBrush(ConstLibrary.GetColor(Values[1]));
+            }
         }
 
         private void calReservation_SelectedDatesChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
