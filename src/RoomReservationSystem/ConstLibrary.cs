@@ -3,6 +3,8 @@ using System.Windows;
 using System.Reflection;
 using System;
 using System.Windows.Media;
+using System.Data;
+using System.Security.Cryptography;
 
 namespace RoomReservationSystem
 {
@@ -65,6 +67,51 @@ namespace RoomReservationSystem
                 caption = "情報";
             MessageBox.Show(msg, caption, MessageBoxButton.OK, MessageBoxImage.Information);
             return;
+        }
+
+        /// <summary>
+        /// パスワードをソルト付きでハッシュ化する（「ソルト:ハッシュ」のBase64）。
+        /// </summary>
+        /// <param name="password">パスワード</param>
+        public static string HashPassword(string password)
+        {
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(salt);
+            }
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(DeriveKey(password, salt));
+        }
+
+        /// <summary>
+        /// パスワードが、表のPassword列のいずれかのハッシュと一致するか確認する。
+        /// </summary>
+        /// <param name="password">パスワード</param>
+        /// <param name="dt">Password列を持つ表</param>
+        public static bool VerifyPassword(string password, DataTable dt)
+        {
+            bool ok = false;
+            foreach (DataRow dr in dt.Rows)
+            {
+                string[] ary = dr["Password"].ToString().Split(':');
+                byte[] hash = Convert.FromBase64String(ary[1]);
+                byte[] key = DeriveKey(password, Convert.FromBase64String(ary[0]));
+                int diff = hash.Length ^ key.Length;
+                for (int i = 0; i < hash.Length && i < key.Length; i++)
+                {
+                    diff |= hash[i] ^ key[i];
+                }
+                ok |= diff == 0;
+            }
+            return ok;
+        }
+
+        private static byte[] DeriveKey(string password, byte[] salt)
+        {
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
+            {
+                return kdf.GetBytes(32);
+            }
         }
     }
 }

@@ -61,7 +61,7 @@ namespace RoomReservationSystem
 
                         SqlParameter sp1 = new SqlParameter("p1", _CompanyID);
                         SqlParameter sp2 = new SqlParameter("p2", txtAdminName.Text.Trim());
-                        SqlParameter sp3 = new SqlParameter("p3", pbAdminPassword.Password);
+                        SqlParameter sp3 = new SqlParameter("p3", ConstLibrary.HashPassword(pbAdminPassword.Password));
 
                         cmd.Parameters.Add(sp1);
                         cmd.Parameters.Add(sp2);

@@ -223,21 +223,19 @@ namespace RoomReservationSystem
                     {
                         cmd.Connection = cnn;
 
-                        cmd.CommandText = "SELECT COUNT(*) AS CNT FROM " + RoomReservationSystem.Properties.Resources.CONST_TBL_MEMBER + " WHERE CompanyID = @p1 AND Name = @p2 AND Password = @p3 AND AdminFlag = 1";
+                        cmd.CommandText = "SELECT Password FROM " + RoomReservationSystem.Properties.Resources.CONST_TBL_MEMBER + " WHERE CompanyID = @p1 AND Name = @p2 AND AdminFlag = 1";
 
                         SqlParameter sp1 = new SqlParameter("p1", _CompanyID);
                         SqlParameter sp2 = new SqlParameter("p2", txtAdminName.Text);
-                        SqlParameter sp3 = new SqlParameter("p3", pbAdminPassword.Password);
 
                         cmd.Parameters.Add(sp1);
                         cmd.Parameters.Add(sp2);
-                        cmd.Parameters.Add(sp3);
                         sda.SelectCommand = cmd;
                         sda.Fill(dt);
                     }
                 }
 
-                if (dt.Rows[0]["CNT"].ToString().Length > 0 && int.Parse(dt.Rows[0]["CNT"].ToString()) == 0)
+                if (ConstLibrary.VerifyPassword(pbAdminPassword.Password, dt) == false)
                 {
                     ConstLibrary.ShowErrorMessage("管理者名または管理者パスワードが違います。", "");
                     return false;

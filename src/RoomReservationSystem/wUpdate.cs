@@ -373,21 +373,19 @@ namespace RoomReservationSystem
                         using (SqlCommand cmd = new SqlCommand())
                         {
                             cmd.Connection = conn;
-                            cmd.CommandText = @"SELECT COUNT(*) AS CNT FROM " + Properties.Resources.CONST_TBL_MEMBER + @" WHERE CompanyID = @p1 AND Name = @p2 AND Password = @p3 AND AdminFlag = 1";
+                            cmd.CommandText = @"SELECT Password FROM " + Properties.Resources.CONST_TBL_MEMBER + @" WHERE CompanyID = @p1 AND Name = @p2 AND AdminFlag = 1";
 
                             SqlParameter p1 = new SqlParameter("p1", _CompanyID);
                             SqlParameter p2 = new SqlParameter("p2", txtAdmin.Text);
-                            SqlParameter p3 = new SqlParameter("p3", pbAdminPassword.Password);
 
                             cmd.Parameters.Add(p1);
                             cmd.Parameters.Add(p2);
-                            cmd.Parameters.Add(p3);
 
                             sda.SelectCommand = cmd;
                             sda.Fill(dt);
                         }
                     }
-                    if (dt.Rows[0]["CNT"].ToString().Length > 0 && int.Parse(dt.Rows[0]["CNT"].ToString()) == 0)
+                    if (ConstLibrary.VerifyPassword(pbAdminPassword.Password, dt) == false)
                     { 
                         ConstLibrary.ShowErrorMessage("管理者名または管理者パスワードが違います。","");
                         return false;

@@ -154,6 +154,7 @@ namespace RoomReservationSystem
                             }
                             else
                             {
+                                _CompanyID = -1;
                                 btnAdmin.IsEnabled = false;
                                 btnRoom.IsEnabled = false;
                                 btnReservation.IsEnabled = false;
@@ -171,7 +172,7 @@ namespace RoomReservationSystem
                 }
             }
 
-            return true;
+            return _CompanyID != -1;
         }
 
         /// <summary>
