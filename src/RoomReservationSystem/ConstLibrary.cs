@@ -20,27 +20,27 @@ namespace RoomReservationSystem
         public const Double TOTAL_BAR_HEIGHT = 100;
         public const Double LEFT_ROOM_NAME = -25;
 
-        private static Dictionary<string, Color> _dicBrushes = initColors();
+        private static Dictionary<string, Color> _dicColors = initColors();
         public static Color GetColor(string c)
         {
-            return _dicBrushes[c];
+            return _dicColors[c];
         }
         private static Dictionary<string, Color> initColors()
         {
-            Dictionary<string, Color> dis = new Dictionary<string, Color>();
+            Dictionary<string, Color> dic = new Dictionary<string, Color>();
 
             try
             {
                 foreach (PropertyInfo p in typeof(Colors).GetProperties())
                 {
-                    dis[p.Name] = (Color)p.GetValue(null, null);
+                    dic[p.Name] = (Color)p.GetValue(null, null);
                 }
             }
             catch (Exception ex)
             {
                 ShowErrorMessage(ex.Message, "");
             }
-            return dis;
+            return dic;
         }
 
         /// <summary>

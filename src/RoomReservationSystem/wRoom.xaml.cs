@@ -138,7 +138,7 @@ namespace RoomReservationSystem
         /// </summary>
         /// <param name="sender">オブジェクト</param>
         /// <param name="e">イベント引数</param>
-        private void button1_Click(object sender, RoutedEventArgs e)
+        private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
