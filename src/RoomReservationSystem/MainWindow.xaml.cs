@@ -37,7 +37,7 @@ namespace RoomReservationSystem
             _CompanyID = CompanyID;
             try
             {
-                using (SqlConnection cn = new SqlConnection(Properties.Settings.Default.ConnectionString.ToString()))
+                using (SqlConnection cn = new SqlConnection(Properties.Settings.Default.ConnectionString))
                 {
                     using (SqlCommand cmd = new SqlCommand())
                     {
@@ -77,12 +77,12 @@ namespace RoomReservationSystem
             }
 
             // キャンバスの大きさを決める
-            cvsRoot.Height = dt_room.Rows.Count * 100;
+            cvsRoot.Height = dt_room.Rows.Count * ConstLibrary.TOTAL_BAR_HEIGHT;
 
             for (int i = 0; i < dt_room.Rows.Count; i++)
             {
                 // バーを作る
-                _timebar = new TimeBar(this,(double)i * 100 + 50);
+                _timebar = new TimeBar(this, i * ConstLibrary.TOTAL_BAR_HEIGHT + ConstLibrary.TOP_RECTANGLE);
                 _timebar.RoomID = int.Parse(dt_room.Rows[i]["ID"].ToString());
                 _timebar.RoomName = dt_room.Rows[i]["RoomName"].ToString();
 

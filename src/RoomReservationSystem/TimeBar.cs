@@ -65,7 +65,7 @@ namespace RoomReservationSystem
 
                     _lbl = lblHour[i];
                     _lbl.Content = i.ToString() + "時";
-                    ownerWin.cvsRoot.Children.Add((Label)_lbl);
+                    ownerWin.cvsRoot.Children.Add(_lbl);
                     _lbl.SetValue(Canvas.TopProperty, top - ConstLibrary.TOP_RECTANGLE);
                     _lbl.SetValue(Canvas.LeftProperty, ConstLibrary.LEFT_RECTANGLE + i * ConstLibrary.GAP_LINE - 15.0);
                 }
@@ -128,7 +128,7 @@ namespace RoomReservationSystem
                         {
                             _check = true;
                             startMinute = 0;
-                            differenceSpanMinute = (int)((ts2).TotalMinutes - (ts).TotalMinutes);
+                            differenceSpanMinute = (int)(ts2.TotalMinutes - ts.TotalMinutes);
                         }
                         else
                         {
@@ -145,7 +145,7 @@ namespace RoomReservationSystem
                         if (ts.TotalMinutes < ts2.TotalMinutes)
                         {
                             startMinute = reserveTime.Hour * 60 + reserveTime.Minute;
-                            differenceSpanMinute = (int)(ts).TotalMinutes;
+                            differenceSpanMinute = (int)ts.TotalMinutes;
                         }
                         else
                         {
@@ -251,7 +251,7 @@ namespace RoomReservationSystem
                 this._RoomName = value;
 
                 // 部屋名が7文字以上であれば強制的に改行する
-                if (value.ToString().Length > 7)
+                if (value.Length > 7)
                 {
                     lblRoomName.Content = value.Substring(0, 7) + "\n" + value.Substring(7);
                 }
