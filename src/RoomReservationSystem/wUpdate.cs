@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Data;
 using System.Data.SqlClient;
-using System.Windows.Media.Animation;
 
 namespace RoomReservationSystem
 {

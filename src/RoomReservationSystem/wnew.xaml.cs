@@ -1,12 +1,10 @@
 namespace RoomReservationSystem
 {
     using System;
-    using System.CodeDom.Compiler;
     using System.Data;
     using System.Data.SqlClient;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Markup;
     using System.Windows.Media;
 
     /// <summary>
