@@ -18,7 +18,7 @@ namespace RoomReservationSystem
         private List<Label> lblHour = new List<Label>();
         private Label lblRoomName = new Label();
         private DataRow[] _data;
-        private Rectangle _r;
+        private Rectangle _rectBar;
 
         private int _id = -1;
         private string _RoomName = "";
@@ -30,16 +30,16 @@ namespace RoomReservationSystem
             ownerWin = w;
 
             _date = w.Date;
-            _r = new Rectangle();
-            _r.Fill = Brushes.LightYellow;
-            _r.Height = ConstLibrary.BAR_HEIGHT;
-            _r.Width = ConstLibrary.BAR_WIDTH;
-            _r.Stroke = Brushes.Black;
+            _rectBar = new Rectangle();
+            _rectBar.Fill = Brushes.LightYellow;
+            _rectBar.Height = ConstLibrary.BAR_HEIGHT;
+            _rectBar.Width = ConstLibrary.BAR_WIDTH;
+            _rectBar.Stroke = Brushes.Black;
 
 
 
-            ownerWin.cvsRoot.Children.Add(_r);
-            _r.Margin = new Thickness(ConstLibrary.LEFT_RECTANGLE, top, 0, 0);
+            ownerWin.cvsRoot.Children.Add(_rectBar);
+            _rectBar.Margin = new Thickness(ConstLibrary.LEFT_RECTANGLE, top, 0, 0);
 
             lblRoomName.Foreground = Brushes.Blue;
             lblRoomName.Content = "";
@@ -168,7 +168,7 @@ namespace RoomReservationSystem
 
                         r.Tag = _rd;
 
-                        r.Height = this._r.Height;
+                        r.Height = this._rectBar.Height;
 
                         // スタート地点の計算を行う
                         double startHour;
@@ -186,7 +186,7 @@ namespace RoomReservationSystem
                         
                         startHour = ConstLibrary.BAR_WIDTH * startMinute / (60.0 * 24);
 
-                        r.Margin = new System.Windows.Thickness(this._r.Margin.Left + startHour, this._r.Margin.Top, 0.0, 0.0);
+                        r.Margin = new System.Windows.Thickness(this._rectBar.Margin.Left + startHour, this._rectBar.Margin.Top, 0.0, 0.0);
                         
                         if (differenceSpanMinute < 0)
                         {
